@@ -19,6 +19,14 @@ namespace SageTray
 
         private static string s_sVersion = "1.0.0.0";
 
+        //settings, and the schedule they point at; static, as the update thread reads both
+        private static SageTrayData m_appData = null;
+        private static WebSchedule s_schedule = null;
+
+        //the mail being sent, kept from SendMail to SendMailFinish
+        private static SmtpClient s_mailClient = null;
+        private static MailMessage s_mailMessage = null;
+
         //shared object that holds the list of schedule entries
         private static List<GridEntry> s_listGridEntries = new List<GridEntry>();
 

@@ -27,6 +27,33 @@ namespace SageTray
         private string      m_sPopupDataShown = "";
         private bool        m_bServerOptionsEnabled = true;
         private WakeUpTimer m_wakeup = new WakeUpTimer();
+        private FormGridPopup m_formPopup = null;
+        private int         m_nErrorCount = 0;
+        private int         m_nLeftMouseClicks = 0;
+        private bool        m_bFirstStart = false;
+        private bool        m_bInitComplete = false;
+        private bool        m_bExitIntended = false;
+        private bool        m_bPauseStatusChecks = false;
+        private bool        m_bForceUpdate = false;
+        private bool        m_bForceOnTop = false;
+        private bool        m_bInitialStatusObtained = false;
+        private bool        m_bConflictShown = false;
+        private bool        m_bBalloonTipShown = false;
+        private bool        m_bErrorEmailSent = false;
+        private bool        m_bConflictEmailSent = false;
+        private bool        m_bShowWakeupReason = false;
+        private bool        m_bShowSleepPreventedReason = false;
+        private bool        m_bShowShutdownPreventedReason = false;
+        private bool        m_bRestoreStartupProcesses = false;
+        private bool        m_bVisibleRequested = false;
+
+        //  The status timer ticks at the blink rate; seconds times this rate give milliseconds.
+        private const int   c_nConflictIconBlinkRate = 1000;
+        //  Shorter than a tick, so the tick that follows checks at once.
+        private const int   c_nInitialStatusInterval = 200;
+        //  NotifyIcon.Text takes at most 63 characters.
+        private const int   c_nMaxTooltipLength = 63;
+        private const string c_sFilenameAppData = "SageTrayData.xml";
 
         private const int   c_nWmPower = 0x0048;
         private const int   c_nPwrSuspendRequest = 1;
@@ -285,8 +312,8 @@ namespace SageTray
             CreateContextMenu();
 
             linkWebServerPlugin.Text = m_appData.WebServerForumUrl.ToString();
-            // Close only minimises here, because FormClosing cancels the close unless an exit is
-            // intended.
+            // Close only hides the form here, because FormClosing cancels the close unless an
+            // exit is intended.
             Close();
             // The change handlers are called by hand so that dependent controls match the settings
             // just loaded.
@@ -374,8 +401,8 @@ namespace SageTray
                 //  windows messages, and OnShutdown can override them.
                 WindowState = FormWindowState.Minimized;
 
-                // Only a Windows shutdown while shutdown is blocked is cancelled; other close
-                // requests just minimise the form.
+                // A Windows shutdown is cancelled only while shutdown is blocked; every other
+                // close request that is not an exit just hides the form.
                 if
                 (
                     e.CloseReason == CloseReason.WindowsShutDown &&
@@ -396,6 +423,11 @@ namespace SageTray
                     // After a blocked shutdown, apps closed by it are restored on the next status
                     // tick.
                     m_bRestoreStartupProcesses = true;
+                }
+                else if (e.CloseReason != CloseReason.WindowsShutDown)
+                {
+                    e.Cancel = true;
+                    Visible = false;
                 }
             }
 
@@ -519,6 +551,18 @@ namespace SageTray
             RestartStatusChecks();
         }
 
+
+        protected override void SetVisibleCore(bool bVisible)
+        {
+            m_bVisibleRequested = bVisible;
+            base.SetVisibleCore(bVisible);
+
+            //  Mono shows the form again when Load returns; a hide asked for during Load stands.
+            if (bVisible && !m_bVisibleRequested)
+            {
+                base.SetVisibleCore(false);
+            }
+        }
 
         private void FormMain_VisibleChanged(object sender, EventArgs e)
         {
