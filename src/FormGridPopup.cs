@@ -100,7 +100,6 @@ namespace SageTray
             Font = new Font(Font.FontFamily, m_nFontSize);
             m_grid.Font = Font;
             m_labelTitle.Text = sTitle;
-            m_grid.ClearSelection();
             m_grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
             m_grid.AutoResizeRows(DataGridViewAutoSizeRowsMode.AllCells);
 
@@ -124,6 +123,7 @@ namespace SageTray
             m_nDisplayTicksLeft = nDurationSecs * 1000 / c_nFadeTickMs;
             m_bFadePaused = false;
             Show();
+            m_grid.ClearSelection();
             m_timerFade.Start();
         }
 

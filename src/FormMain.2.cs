@@ -408,10 +408,10 @@ namespace SageTray
                 // text after its second occurrence.
                 if (saVersion.Length > 1)
                 {
-                    // Split on both a quote and '<' so the version ends where an attribute or tag
-                    // ends. For example, text containing "SageTray_v1_2.msi" inside quotes gives
-                    // "v1_2.msi", and that whole string is what gets compared with s_sVersion.
-                    s_sDownloadVersion = saVersion[1].Split(new char[] { '"', '<' })[0];
+                    // The version ends where the installer's extension, an attribute or a tag
+                    // begins. For example, text containing "SageTray_1.4.0.7.msi" inside quotes
+                    // gives "1.4.0.7", which is what gets compared with s_sVersion.
+                    s_sDownloadVersion = saVersion[1].Split(new string[] { ".msi", "\"", "<" }, StringSplitOptions.None)[0];
                 }
 
                 saVersion = null;

@@ -63,7 +63,22 @@ namespace SageTray
                 request.PreAuthenticate = true;
             }
 
-            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                // An error response still holds its connection until it is closed.
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
+                throw;
+            }
+
+            using (response)
             using (Stream stream = response.GetResponseStream())
             using (MemoryStream memory = new MemoryStream())
             {
