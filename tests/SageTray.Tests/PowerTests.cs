@@ -1,0 +1,116 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SageTray.Tests
+{
+    public class PowerTests : FormMainTestBase
+    {
+        FormMain PowerForm(enumPowerPreventOptions eSleep, enumPowerPreventOptions eShutdown, enumSageStates eState)
+        {
+            SageTrayData data = new SageTrayData();
+            data.PreventSleepOption = eSleep;
+            data.PreventShutdownOption = eShutdown;
+            data.WakeMonitorOnResume = false;
+            FormMain form = CreateForm(data);
+            Members.Set(form, "m_eState", eState);
+            return form;
+        }
+
+        [Fact]
+        public void A_state_change_blocks_and_then_allows_sleep_and_shutdown()
+        {
+            FormMain form = PowerForm(enumPowerPreventOptions.Custom, enumPowerPreventOptions.Custom, enumSageStates.Recording);
+            Members.Call(form, "ApplyPowerOptions");
+            Assert.True(PowerManagement.IsSleepBlocked());
+            Assert.True(PowerManagement.IsShutdownBlocked());
+
+            Members.Set(form, "m_eState", enumSageStates.Idle);
+            Members.Call(form, "ApplyPowerOptions");
+            Assert.False(PowerManagement.IsSleepBlocked());
+            Assert.False(PowerManagement.IsShutdownBlocked());
+        }
+
+        [Fact]
+        public void Never_custom_and_always_decide_sleep_shutdown_and_their_reason()
+        {
+            FormMain form = PowerForm(enumPowerPreventOptions.Never, enumPowerPreventOptions.Always, enumSageStates.Recording);
+            Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
+            Assert.False((bool)Members.Call(form, "IsShutdownAllowed"));
+            Assert.Equal("never", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Never));
+            Assert.Equal("always", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Always));
+
+            SageTrayData data = (SageTrayData)Members.Get(typeof(FormMain), "m_appData");
+            data.PreventSleepOption = enumPowerPreventOptions.Custom;
+            data.PreventShutdownOption = enumPowerPreventOptions.Custom;
+            data.PreventSleepWhenRecording = false;
+            data.PreventShutdownWhenPlaying = false;
+            Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
+            Assert.False((bool)Members.Call(form, "IsShutdownAllowed"));
+            Assert.Equal("when state is playing, pending", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Custom));
+
+            Members.Set(form, "m_eState", enumSageStates.Playing);
+            Assert.False((bool)Members.Call(form, "IsSleepAllowed"));
+            Assert.True((bool)Members.Call(form, "IsShutdownAllowed"));
+            Members.Set(form, "m_eState", enumSageStates.Idle);
+            Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
+
+            // without server options nothing is blocked
+            data.PreventSleepOption = enumPowerPreventOptions.Always;
+            Members.Set(form, "m_bServerOptionsEnabled", false);
+            Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
+        }
+
+        static Message Send(FormMain form, int nMsg, int nWParam)
+        {
+            object[] args = { Message.Create(form.Handle, nMsg, new IntPtr(nWParam), IntPtr.Zero) };
+            Members.Call(form, "WndProc", args);
+            return (Message)args[0];
+        }
+
+        [Fact]
+        public void Power_messages_are_refused_while_sleep_is_blocked()
+        {
+            FormMain form = PowerForm(enumPowerPreventOptions.Always, enumPowerPreventOptions.Never, enumSageStates.Idle);
+            Members.Call(form, "ApplyPowerOptions");
+
+            Assert.Equal(new IntPtr(0x424D5144), Send(form, WindowManagement.WM_POWERBROADCAST, WindowManagement.PBT_APMQUERYSUSPEND).Result);
+            Assert.True((bool)Members.Get(form, "m_bShowSleepPreventedReason"));
+            Assert.Equal(new IntPtr(-1), Send(form, 0x0048, 1).Result);
+
+            object wakeup = Members.Get(form, "m_wakeup");
+            Send(form, WindowManagement.WM_POWERBROADCAST, WindowManagement.PBT_APMSUSPEND);
+            Assert.NotSame(wakeup, Members.Get(form, "m_wakeup"));
+
+            // once sleep is allowed, the query goes through
+            Members.Set(form, "m_bShowSleepPreventedReason", false);
+            ((SageTrayData)Members.Get(typeof(FormMain), "m_appData")).PreventSleepOption = enumPowerPreventOptions.Never;
+            Members.Call(form, "ApplyPowerOptions");
+            Assert.NotEqual(new IntPtr(0x424D5144), Send(form, WindowManagement.WM_POWERBROADCAST, WindowManagement.PBT_APMQUERYSUSPEND).Result);
+            Assert.False((bool)Members.Get(form, "m_bShowSleepPreventedReason"));
+        }
+
+        [Fact]
+        public void Closing_is_cancelled_unless_an_exit_or_an_allowed_shutdown()
+        {
+            FormMain form = PowerForm(enumPowerPreventOptions.Never, enumPowerPreventOptions.Always, enumSageStates.Idle);
+            Members.Call(form, "ApplyPowerOptions");
+
+            FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            Members.Call(form, "FormMain_FormClosing", form, shutdown);
+            Assert.True(shutdown.Cancel);
+            Assert.True((bool)Members.Get(form, "m_bRestoreStartupProcesses"));
+
+            FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            Members.Call(form, "FormMain_FormClosing", form, user);
+            Assert.True(user.Cancel);
+            Assert.False(form.Visible);
+
+            ((SageTrayData)Members.Get(typeof(FormMain), "m_appData")).PreventShutdownOption = enumPowerPreventOptions.Never;
+            Members.Call(form, "ApplyPowerOptions");
+            FormClosingEventArgs allowed = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            Members.Call(form, "FormMain_FormClosing", form, allowed);
+            Assert.False(allowed.Cancel);
+        }
+    }
+}
