@@ -154,6 +154,64 @@ namespace SageTray.Tests
     }
 
     /// <summary>
+    /// A one-connection-at-a-time TCP peer for one test: an SMTP server that keeps the last mail's
+    /// data, or an HTTP server (also as a proxy) that answers every request with one page.
+    /// </summary>
+    sealed class TestTcpServer : IDisposable
+    {
+        readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly string m_sPage;
+        public string Received = "";
+        public int Port { get { return ((IPEndPoint)m_listener.LocalEndpoint).Port; } }
+
+        public TestTcpServer(string sPage)
+        {
+            m_sPage = sPage;
+            m_listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        void Serve()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = m_listener.AcceptTcpClient(); } catch { return; }
+                using (client)
+                using (StreamReader reader = new StreamReader(client.GetStream()))
+                using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                {
+                    if (m_sPage != null)
+                    {
+                        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        writer.Write("HTTP/1.0 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(m_sPage) + "\r\n\r\n" + m_sPage);
+                        continue;
+                    }
+                    writer.WriteLine("220 test");
+                    string sLine;
+                    while ((sLine = reader.ReadLine()) != null)
+                    {
+                        if (sLine.StartsWith("DATA"))
+                        {
+                            writer.WriteLine("354 go on");
+                            StringBuilder data = new StringBuilder();
+                            while ((sLine = reader.ReadLine()) != null && sLine != ".")
+                                data.AppendLine(sLine);
+                            Received = data.ToString();
+                        }
+                        writer.WriteLine(sLine != null && sLine.StartsWith("QUIT") ? "221 bye" : "250 ok");
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            m_listener.Stop();
+        }
+    }
+
+    /// <summary>
     /// Each test runs in a folder of its own, where FormMain keeps its settings file.
     /// </summary>
     public abstract class FormMainTestBase : IDisposable
@@ -178,7 +236,8 @@ namespace SageTray.Tests
             FormMain form = new FormMain();
             m_forms.Add(form);
             Members.Set(typeof(FormMain), "m_appData", appData);
-            Members.Call(form, "CloseStatusResources");
+            if (appData != null)
+                Members.Call(form, "CloseStatusResources");
             return form;
         }
 
@@ -194,7 +253,11 @@ namespace SageTray.Tests
         public void Dispose()
         {
             foreach (FormMain form in m_forms)
-                Members.Call(form, "CloseStatusResources");
+            {
+                if (Members.Get(typeof(FormMain), "m_appData") != null)
+                    Members.Call(form, "CloseStatusResources");
+                form.Dispose();
+            }
             Environment.CurrentDirectory = m_sPreviousFolder;
             try { Directory.Delete(m_sFolder, true); } catch { }
         }

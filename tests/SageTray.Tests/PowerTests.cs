@@ -1,4 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Microsoft.Win32;
 using System.Windows.Forms;
 using Xunit;
 
@@ -100,6 +104,28 @@ namespace SageTray.Tests
             Members.Call(form, "FormMain_FormClosing", form, shutdown);
             Assert.True(shutdown.Cancel);
             Assert.True((bool)Members.Get(form, "m_bRestoreStartupProcesses"));
+
+            // the next tick starts the programs of the Run key again
+            string sProgram = Path.Combine(Directory.GetCurrentDirectory(), "startup-probe");
+            string sLog = sProgram + ".log";
+            File.WriteAllText(sProgram, "#!/bin/sh\necho \"ran $1\" >> '" + sLog + "'\n");
+            Process.Start("chmod", "+x " + sProgram).WaitForExit();
+            using (RegistryKey run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            {
+                run.SetValue("SageTrayTestProbe", "\"" + sProgram + "\" again");
+                try
+                {
+                    Members.Call(form, "CheckPowerEventFlags");
+                    for (int i = 0; i < 50 && !File.Exists(sLog); i++)
+                        Thread.Sleep(100);
+                    Assert.Equal("ran again", File.ReadAllText(sLog).Trim());
+                    Assert.False((bool)Members.Get(form, "m_bRestoreStartupProcesses"));
+                }
+                finally
+                {
+                    run.DeleteValue("SageTrayTestProbe");
+                }
+            }
 
             FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
             Members.Call(form, "FormMain_FormClosing", form, user);
