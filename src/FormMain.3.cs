@@ -391,6 +391,14 @@ namespace SageTray
             string sSmtpServer, string sFrom, string sPassword, string sTo, 
             bool bUseManualSettings, int nPort, bool bUseSsl)
         {
+            // A mail still waiting for the timer goes out first, so that the next mail of the
+            // same check does not replace it.
+            if (timerEmail.Enabled)
+            {
+                timerEmail.Stop();
+                SendMailFinish();
+            }
+
             // Clears earlier output so the box shows only this attempt; every later message is
             // appended.
             textBoxTestResults.Text = "";

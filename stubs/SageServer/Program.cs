@@ -1,6 +1,6 @@
 // Stand-in for the recording server's web interface: an HttpListener on 127.0.0.1 that serves
 // the home page, the schedule, playing, recording and recorded XML, the RSS feeds and the HTML
-// pages SageTray asks for, from a schedule data file whose times are minutes from now.
+// pages SageTray asks for, from a schedule data file whose times are minutes from the server's start.
 // Usage: SageServer.exe [--port 8080] [--data schedule.xml] [--install DIR] [--user U --password P]
 // With --install it records DIR in the registry value the client reads for the install folder.
 using System;
@@ -17,6 +17,7 @@ namespace SageServer
     static class Program
     {
         static string s_sDataFile;
+        static readonly DateTime s_started = DateTime.Now;
         static string s_sUser;
         static string s_sPassword;
 
@@ -83,7 +84,7 @@ namespace SageServer
                 }
             }
 
-            Schedule schedule = new Schedule(s_sDataFile);
+            Schedule schedule = new Schedule(s_sDataFile, s_started);
             string sBody;
             string sType = "text/xml";
             if (sPath == "/sage/Home" && sQuery.Contains("xml=currplaying"))
@@ -166,7 +167,7 @@ namespace SageServer
         public Dictionary<string, string> Channels = new Dictionary<string, string>();
         DateTime m_now = DateTime.Now;
 
-        public Schedule(string sFile)
+        public Schedule(string sFile, DateTime started)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(sFile);
@@ -181,7 +182,7 @@ namespace SageServer
                 show.Title = element.GetAttribute("title");
                 show.Episode = element.GetAttribute("episode");
                 show.Channel = element.GetAttribute("channel");
-                show.Start = m_now.AddMinutes(double.Parse(element.GetAttribute("start"), System.Globalization.CultureInfo.InvariantCulture));
+                show.Start = started.AddMinutes(double.Parse(element.GetAttribute("start"), System.Globalization.CultureInfo.InvariantCulture));
                 show.Stop = show.Start.AddMinutes(double.Parse(element.GetAttribute("duration"), System.Globalization.CultureInfo.InvariantCulture));
                 show.Playing = element.GetAttribute("playing") == "true";
                 Shows.Add(show);

@@ -154,8 +154,8 @@ namespace SageTray.Tests
     }
 
     /// <summary>
-    /// A one-connection-at-a-time TCP peer for one test: an SMTP server that keeps the last mail's
-    /// data, or an HTTP server (also as a proxy) that answers every request with one page.
+    /// A one-connection-at-a-time TCP peer for one test: an SMTP server that keeps the data of
+    /// every mail, or an HTTP server (also as a proxy) that answers every request with one page.
     /// </summary>
     sealed class TestTcpServer : IDisposable
     {
@@ -197,7 +197,7 @@ namespace SageTray.Tests
                             StringBuilder data = new StringBuilder();
                             while ((sLine = reader.ReadLine()) != null && sLine != ".")
                                 data.AppendLine(sLine);
-                            Received = data.ToString();
+                            Received += data.ToString();
                         }
                         writer.WriteLine(sLine != null && sLine.StartsWith("QUIT") ? "221 bye" : "250 ok");
                     }

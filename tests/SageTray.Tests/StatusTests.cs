@@ -74,8 +74,16 @@ namespace SageTray.Tests
         public void Errors_count_only_after_a_first_status_and_two_raise_the_balloon()
         {
             using (TestWebServer server = new TestWebServer())
+            using (TestTcpServer smtp = new TestTcpServer(null))
             {
-                FormMain form = CreateForm(DataFor(server));
+                SageTrayData data = DataFor(server);
+                data.EmailServer = "127.0.0.1";
+                data.EmailUseManualSettings = true;
+                data.EmailPort = smtp.Port;
+                data.EmailUseSsl = false;
+                data.EmailSystemError = true;
+                data.EmailScheduleConflict = true;
+                FormMain form = CreateForm(data);
 
                 // before the server has answered once, errors are not counted
                 Members.Call(form, "CheckStatus", false, false);
@@ -93,11 +101,15 @@ namespace SageTray.Tests
                 Members.Call(form, "CheckStatus", false, false);
                 Assert.True((bool)Members.Get(form, "m_bBalloonTipShown"));
 
-                // recovery closes the balloon
-                server.ServeSchedule(null, null, new[] { c_pending }, null);
+                // recovery closes the balloon; its mail goes out beside the conflict mail
+                server.ServeSchedule(null, null, new[] { c_pending }, null, "Quiz");
                 Members.Call(form, "CheckStatus", false, false);
                 Assert.False((bool)Members.Get(form, "m_bBalloonTipShown"));
                 Assert.Equal(enumSageStates.Pending, Members.Get(form, "m_eState"));
+                Members.Call(form, "timerEmail_Tick", null, EventArgs.Empty);
+                Assert.Contains("Subject: SageTray Notification (ERROR)", smtp.Received);
+                Assert.Contains("Subject: SageTray Notification (ERROR OK)", smtp.Received);
+                Assert.Contains("Subject: SageTray Notification (CONFLICTS)", smtp.Received);
             }
         }
 
