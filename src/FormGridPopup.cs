@@ -8,7 +8,7 @@ namespace SageTray
 {
     /// <summary>
     /// The schedule popup: a borderless window at the bottom right of the screen with a title and
-    /// one row per grid entry. It fades out and closes itself after its duration; a click on a row
+    /// one row per grid entry. It fades out and hides itself after its duration; a click on a row
     /// does that row's action.
     /// </summary>
     class FormGridPopup : Form
@@ -66,10 +66,19 @@ namespace SageTray
             get { return true; }
         }
 
+        /// <summary>
+        /// Set before the rows are added, which take the font they are added with.
+        /// </summary>
         public int FontSize
         {
             get { return m_nFontSize; }
-            set { m_nFontSize = value; }
+            set
+            {
+                m_nFontSize = value;
+                Font = new Font(Font.FontFamily, m_nFontSize);
+                m_grid.RowsDefaultCellStyle.Font = Font;
+                m_grid.RowTemplate.Height = Font.Height + 4;
+            }
         }
 
         /// <summary>
@@ -97,11 +106,8 @@ namespace SageTray
         public void ShowPopup(string sTitle, int nMaxRows, int nDurationSecs, int nOpacityPercent,
             int nXmargin, int nYmargin, bool bOnTop)
         {
-            Font = new Font(Font.FontFamily, m_nFontSize);
-            m_grid.Font = Font;
             m_labelTitle.Text = sTitle;
             m_grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
-            m_grid.AutoResizeRows(DataGridViewAutoSizeRowsMode.AllCells);
 
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
             int nRowsShown = (nMaxRows == 0 || nMaxRows > m_grid.Rows.Count) ? m_grid.Rows.Count : nMaxRows;
@@ -163,8 +169,8 @@ namespace SageTray
             }
             else
             {
-                m_timerFade.Stop();
-                Close();
+                // Hidden, not disposed: FormMain shows the same popup again on the next change.
+                RequestHide();
             }
         }
 

@@ -36,6 +36,15 @@ namespace SageTray.Tests
                 FormGridPopup popup = (FormGridPopup)Members.Get(form, "m_formPopup");
                 Assert.True(popup.Visible);
                 Assert.Equal(5, ((List<GridEntry>)Members.Get(popup, "m_entries")).Count);
+
+                // after its duration it fades out, and the next change shows the same popup again
+                for (int i = 0; i < 200 && popup.Visible; i++)
+                    Members.Call(popup, "timerFade_Tick", null, EventArgs.Empty);
+                Assert.False(popup.Visible);
+                ((WebSchedule)Members.Get(typeof(FormMain), "s_schedule")).Update(false, false, "", "", 90);
+                Members.Call(form, "ShowPopup", "Recording Schedule:", false);
+                Assert.Same(popup, Members.Get(form, "m_formPopup"));
+                Assert.True(popup.Visible);
             }
         }
 
