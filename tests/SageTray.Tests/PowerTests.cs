@@ -95,6 +95,29 @@ namespace SageTray.Tests
         }
 
         [Fact]
+        public void The_wake_up_timer_fires_on_the_UI_thread_and_asks_for_the_notice()
+        {
+            FormMain form = PowerForm(enumPowerPreventOptions.Always, enumPowerPreventOptions.Never, enumSageStates.Idle);
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WakeUpTimer wakeup = new WakeUpTimer();
+            Members.Set(form, "m_wakeup", wakeup);
+            int nTickThread = 0;
+            wakeup.Tick += delegate { nTickThread = Thread.CurrentThread.ManagedThreadId; };
+            wakeup.Tick += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "WakeUpTimer_Tick");
+
+            DateTime armed = DateTime.Now;
+            wakeup.SetWakeUpTime(armed.AddSeconds(1));
+            while (nTickThread == 0 && DateTime.Now < armed.AddSeconds(10))
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(DateTime.Now >= armed.AddSeconds(1));
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, nTickThread);
+            Assert.True((bool)Members.Get(form, "m_bShowWakeupReason"));
+        }
+
+        [Fact]
         public void Closing_is_cancelled_unless_an_exit_or_an_allowed_shutdown()
         {
             FormMain form = PowerForm(enumPowerPreventOptions.Never, enumPowerPreventOptions.Always, enumSageStates.Idle);
