@@ -13,5 +13,6 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 mono "$here/SageServer/bin/Debug/net48/SageServer.exe" --port 8080 --data "${SCHEDULE:-$here/SageServer/schedule.xml}" \
     --install "$here/SageServer/install" "$@" &
 python3 "$here/download_page.py" "${LATEST_VERSION:-1.4.0.8}" 8081 &
-sleep 1
+# The server stand-in records its install folder before it listens, so SageTray starts once it answers.
+for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/8080) 2>/dev/null && break; sleep 0.2; done
 http_proxy=http://127.0.0.1:8081 no_proxy=127.0.0.1,localhost MONO_IOMAP=all mono "$top/src/bin/Debug/net48/SageTray.exe"

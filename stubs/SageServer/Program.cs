@@ -41,8 +41,12 @@ namespace SageServer
             if (sInstall != null)
             {
                 // As an installation would: the client reads LastInstallDir and adds SageTV\SageTv.exe.
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Frey Technologies", "LastInstallDir",
-                    sInstall.TrimEnd('/') + "/");
+                // Flushed before listening, as Mono otherwise writes the value a few seconds later.
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Frey Technologies"))
+                {
+                    key.SetValue("LastInstallDir", sInstall.TrimEnd('/') + "/");
+                    key.Flush();
+                }
             }
 
             HttpListener listener = new HttpListener();
