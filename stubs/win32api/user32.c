@@ -1,18 +1,21 @@
 /*
  * Stand-in for the parts of Windows' user32.dll that SageTray P/Invokes, so that it runs under
- * Mono on Linux (Mono finds libuser32.so beside SageTray.exe). It keeps the state that Windows
- * keeps for these calls and logs every call with its arguments on stderr. There is no Windows
- * shell here: no shell window, and no window is known to cover the screen.
+ * Mono on Linux (Mono finds libuser32.so beside SageTray.exe). The window calls answer from the X
+ * display named by DISPLAY, whose window ids are Mono's window handles: the root window is the
+ * desktop, the window with the input focus is the foreground window. The shutdown block reason is
+ * kept as Windows keeps it. Every call is logged with its arguments on stderr. There is no Windows
+ * shell here, so no shell window.
  */
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
-
-#define DESKTOP_WINDOW ((void *)(intptr_t)0x10010)
+#include <X11/Xlib.h>
 
 typedef struct { int32_t left, top, right, bottom; } RECT;
 
-static void *s_foreground = NULL;
+static Display *s_display = NULL;
+static int s_x_error = 0;
+static XErrorHandler s_previous_handler = NULL;
 static void *s_blocking_window = NULL;
 static char s_block_reason[512];
 
@@ -39,6 +42,33 @@ static void to_utf8(const uint16_t *text, char *out, size_t size)
     out[n] = 0;
 }
 
+/* An X error (a window that is gone) is noted, and does not end the program. */
+static int ignore_x_error(Display *display, XErrorEvent *error)
+{
+    s_x_error = 1;
+    return 0;
+}
+
+/* Opens the display on first use and catches X errors until end_x_calls; NULL with no display. */
+static Display *begin_x_calls(void)
+{
+    if (s_display == NULL)
+        s_display = XOpenDisplay(NULL);
+    if (s_display == NULL)
+        return NULL;
+    s_x_error = 0;
+    s_previous_handler = XSetErrorHandler(ignore_x_error);
+    return s_display;
+}
+
+/* Waits for the answers to the calls made, then puts the previous (Mono's) error handler back. */
+static int end_x_calls(void)
+{
+    XSync(s_display, False);
+    XSetErrorHandler(s_previous_handler);
+    return !s_x_error;
+}
+
 int ShutdownBlockReasonCreate(void *window, const uint16_t *reason)
 {
     s_blocking_window = window;
@@ -58,15 +88,32 @@ int ShutdownBlockReasonDestroy(void *window)
 
 void *GetForegroundWindow(void)
 {
-    fprintf(stderr, "[user32] GetForegroundWindow() -> %p\n", s_foreground);
-    return s_foreground;
+    Window focus = None;
+    int revert;
+    Display *display = begin_x_calls();
+    if (display != NULL)
+    {
+        XGetInputFocus(display, &focus, &revert);
+        if (focus == None || focus == PointerRoot)
+            focus = DefaultRootWindow(display);
+        end_x_calls();
+    }
+    fprintf(stderr, "[user32] GetForegroundWindow() -> %p\n", (void *)focus);
+    return (void *)focus;
 }
 
 int SetForegroundWindow(void *window)
 {
-    s_foreground = window;
-    fprintf(stderr, "[user32] SetForegroundWindow(%p) -> 1\n", window);
-    return 1;
+    int result = 0;
+    Display *display = begin_x_calls();
+    if (display != NULL)
+    {
+        XRaiseWindow(display, (Window)window);
+        XSetInputFocus(display, (Window)window, RevertToParent, CurrentTime);
+        result = end_x_calls();
+    }
+    fprintf(stderr, "[user32] SetForegroundWindow(%p) -> %d\n", window, result);
+    return result;
 }
 
 int AllowSetForegroundWindow(uint32_t process_id)
@@ -77,8 +124,15 @@ int AllowSetForegroundWindow(uint32_t process_id)
 
 void *GetDesktopWindow(void)
 {
-    fprintf(stderr, "[user32] GetDesktopWindow() -> %p\n", DESKTOP_WINDOW);
-    return DESKTOP_WINDOW;
+    Window root = None;
+    Display *display = begin_x_calls();
+    if (display != NULL)
+    {
+        root = DefaultRootWindow(display);
+        end_x_calls();
+    }
+    fprintf(stderr, "[user32] GetDesktopWindow() -> %p\n", (void *)root);
+    return (void *)root;
 }
 
 void *GetShellWindow(void)
@@ -89,8 +143,27 @@ void *GetShellWindow(void)
 
 int GetWindowRect(void *window, RECT *rect)
 {
-    /* No window sizes are known here, so every window gives an empty rectangle. */
+    int result = 0;
+    XWindowAttributes attributes;
+    Window child;
+    int left = 0, top = 0;
+    Display *display = begin_x_calls();
     memset(rect, 0, sizeof(RECT));
-    fprintf(stderr, "[user32] GetWindowRect(%p) -> 0\n", window);
-    return 0;
+    if (display != NULL)
+    {
+        result = XGetWindowAttributes(display, (Window)window, &attributes) &&
+                 XTranslateCoordinates(display, (Window)window, attributes.root, 0, 0, &left, &top, &child);
+        result = end_x_calls() && result;
+    }
+    if (result)
+    {
+        /* As on Windows the rectangle takes in the window's frame, here its X border. */
+        rect->left = left - attributes.border_width;
+        rect->top = top - attributes.border_width;
+        rect->right = left + attributes.width + attributes.border_width;
+        rect->bottom = top + attributes.height + attributes.border_width;
+    }
+    fprintf(stderr, "[user32] GetWindowRect(%p) -> %d (%d, %d, %d, %d)\n", window, result,
+            rect->left, rect->top, rect->right, rect->bottom);
+    return result;
 }

@@ -189,5 +189,40 @@ namespace SageTray.Tests
                 Assert.False(((Timer)Members.Get(form, "timerConflict")).Enabled);
             }
         }
+
+        [Fact]
+        public void A_focused_full_screen_window_holds_the_status_checks_back()
+        {
+            using (TestWebServer server = new TestWebServer())
+            using (Form full = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = Screen.PrimaryScreen.Bounds })
+            using (Form small = new Form { StartPosition = FormStartPosition.Manual, Bounds = new System.Drawing.Rectangle(10, 10, 200, 100) })
+            {
+                server.ServeSchedule(null, null, new[] { c_pending }, null);
+                FormMain form = CreateForm(DataFor(server));
+                Timer timerStatus = (Timer)Members.Get(form, "timerStatus");
+                WindowManagement.InitFullscreenAppDetect();
+                Members.Call(form, "CheckStatus", false, false);
+
+                full.Show();
+                Application.DoEvents();
+                WindowManagement.ShowWindowWithFocus(full.Handle);
+                Assert.True(WindowManagement.IsFullscreenAppRunning());
+                int nRequests = server.Requests.Count;
+                // an interval under the tick's own asks for a check on this tick
+                timerStatus.Interval = 1;
+                Members.Call(form, "timerStatus_Tick", null, EventArgs.Empty);
+                timerStatus.Stop();
+                Assert.Equal(nRequests, server.Requests.Count);
+
+                small.Show();
+                Application.DoEvents();
+                WindowManagement.ShowWindowWithFocus(small.Handle);
+                Assert.False(WindowManagement.IsFullscreenAppRunning());
+                timerStatus.Interval = 1;
+                Members.Call(form, "timerStatus_Tick", null, EventArgs.Empty);
+                timerStatus.Stop();
+                Assert.True(server.Requests.Count > nRequests);
+            }
+        }
     }
 }
