@@ -2,7 +2,8 @@
  * Stand-in for the parts of Windows' user32.dll that SageTray P/Invokes, so that it runs under
  * Mono on Linux (Mono finds libuser32.so beside SageTray.exe). The window calls answer from the X
  * display named by DISPLAY, whose window ids are Mono's window handles: the root window is the
- * desktop, the window with the input focus is the foreground window. The shutdown block reason is
+ * desktop, the window with the input focus is the foreground window, and SetForegroundWindow
+ * focuses the top-level window that holds the given one. The shutdown block reason is
  * kept as Windows keeps it. Every call is logged with its arguments on stderr. There is no Windows
  * shell here, so no shell window.
  */
@@ -106,13 +107,26 @@ int SetForegroundWindow(void *window)
 {
     int result = 0;
     Display *display = begin_x_calls();
+    Window top = (Window)window, root = None, parent = None, *children = NULL;
+    unsigned int count;
     if (display != NULL)
     {
-        XRaiseWindow(display, (Window)window);
-        XSetInputFocus(display, (Window)window, RevertToParent, CurrentTime);
+        /* As Windows brings the top-level window forward, the focus goes to the window that holds
+           the given one whose parent is the root (a form's handle is a child of Mono's frame). */
+        while (XQueryTree(display, top, &root, &parent, &children, &count) && parent != root && parent != None)
+        {
+            if (children != NULL)
+                XFree(children);
+            children = NULL;
+            top = parent;
+        }
+        if (children != NULL)
+            XFree(children);
+        XRaiseWindow(display, top);
+        XSetInputFocus(display, top, RevertToParent, CurrentTime);
         result = end_x_calls();
     }
-    fprintf(stderr, "[user32] SetForegroundWindow(%p) -> %d\n", window, result);
+    fprintf(stderr, "[user32] SetForegroundWindow(%p) -> %d (top-level %p)\n", window, result, (void *)top);
     return result;
 }
 
