@@ -107,21 +107,20 @@ int SetForegroundWindow(void *window)
 {
     int result = 0;
     Display *display = begin_x_calls();
-    Window top = (Window)window, root = None, parent = None, *children = NULL;
+    Window top = (Window)window, root = None, parent = None, *children;
     unsigned int count;
     if (display != NULL)
     {
         /* As Windows brings the top-level window forward, the focus goes to the window that holds
            the given one whose parent is the root (a form's handle is a child of Mono's frame). */
-        while (XQueryTree(display, top, &root, &parent, &children, &count) && parent != root && parent != None)
+        while (XQueryTree(display, top, &root, &parent, &children, &count))
         {
             if (children != NULL)
                 XFree(children);
-            children = NULL;
+            if (parent == root || parent == None)
+                break;
             top = parent;
         }
-        if (children != NULL)
-            XFree(children);
         XRaiseWindow(display, top);
         XSetInputFocus(display, top, RevertToParent, CurrentTime);
         result = end_x_calls();
