@@ -126,17 +126,19 @@ namespace SageTray
     }
 
     /// <summary>
-    /// Each call overwrites the state from the start time alone, so Playing and Recorded are never
-    /// set here.
+    /// Each call overwrites the state from the start and stop times alone, so Playing and Recorded
+    /// are never set here.
     /// </summary>
     public void UpdateState(int nWarningMinutes)
     {
       System.DateTime now = System.DateTime.Now;
       System.TimeSpan deltaTime = m_timeStart - now;
 
-      // Once the start time has passed, the state stays Recording even after StopTime.
+      // Between the start and stop times the state is Recording; after StopTime it is Idle.
       if (!IsValid)
         State = enumSageStates.Error;
+      else if (now >= m_timeStop)
+        State = enumSageStates.Idle;
       else if (deltaTime.TotalMinutes <= 0)
         State = enumSageStates.Recording;
       else if (deltaTime.TotalMinutes <= nWarningMinutes)

@@ -26,8 +26,6 @@ namespace SageTray
     #region Menu Items
     private void CreateContextMenu()
     {
-        // Conflicts has no case here, so a saved Conflicts choice shows Home as checked when the
-        // menu is built.
         switch (m_appData.WebServerLaunchPage)
         {
             case enumWebLaunchOptions.Schedule:
@@ -38,6 +36,9 @@ namespace SageTray
                 break;
             case enumWebLaunchOptions.Guide:
                 guideToolStripMenuItem.Checked = true;
+                break;
+            case enumWebLaunchOptions.Conflicts:
+                conflictsToolStripMenuItem.Checked = true;
                 break;
             default:
                 homeToolStripMenuItem.Checked = true;
@@ -508,7 +509,7 @@ namespace SageTray
         LoadPowerOptionsTab(appData);
 
         // Other Tab
-        checkBoxCheckUpdateOnStartup.Checked = m_appData.CheckUpdateOnStartup;
+        checkBoxCheckUpdateOnStartup.Checked = appData.CheckUpdateOnStartup;
     }
 
     //*** 3.3   CHECKBOX & BUTTON INTERACTION
@@ -945,7 +946,7 @@ namespace SageTray
         }
         else
         {
-            string sPowerPreventText = GetPowerPreventConditionsString(m_appData.PreventShutdownOption);
+            string sPowerPreventText = GetPowerPreventConditionsString(m_appData.PreventShutdownOption, true);
             PowerManagement.BlockShutdown(this.Handle, "Configuration prevents shutdown " + sPowerPreventText + ".  " + Environment.NewLine + "The current state is " + m_eState.ToString() + ".");
         }
 

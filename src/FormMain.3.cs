@@ -193,7 +193,7 @@ namespace SageTray
         {
             // Expects m_appData to be loaded; unlike the Is...Allowed checks, these notice methods
             // never check it for null.
-            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventSleepOption);
+            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventSleepOption, false);
             string sNotice;
 
             sNotice = "SageTray woke up this computer." + Environment.NewLine + "SageTray's configuration prevents sleep " + sPreventConditionsString + ".";
@@ -211,7 +211,7 @@ namespace SageTray
 
         private void ShowShutdownPreventedReason()
         {
-            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventShutdownOption);
+            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventShutdownOption, true);
             string sNotice;
 
             sNotice = "SageTray prevented this computer from shutting down.";
@@ -231,7 +231,7 @@ namespace SageTray
 
         private void ShowSleepPreventedReason()
         {
-            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventSleepOption);
+            string sPreventConditionsString = GetPowerPreventConditionsString(m_appData.PreventSleepOption, false);
             string sNotice;
 
             sNotice = "SageTray prevented this computer from going to sleep.";
@@ -250,10 +250,11 @@ namespace SageTray
 
         /// <summary>
         /// Builds the phrase that finishes the notice sentences. With Custom and both playing and
-        /// pending checked, the result is "when state is playing, pending". nCount keeps the
-        /// separator from appearing before the first item.
+        /// pending checked, the result is "when state is playing, pending". bShutdown picks the
+        /// shutdown checks instead of the sleep checks. nCount keeps the separator from appearing
+        /// before the first item.
         /// </summary>
-        private string GetPowerPreventConditionsString(enumPowerPreventOptions eOption)
+        private string GetPowerPreventConditionsString(enumPowerPreventOptions eOption, bool bShutdown)
         {
             string sResult = "";
             int nCount = 0;
@@ -270,7 +271,7 @@ namespace SageTray
                     // Each checked item is appended in the fixed order playing, recording,
                     // pending.
                     sResult = "when state is ";
-                    if (m_appData.PreventSleepWhenPlaying == true)
+                    if ((bShutdown ? m_appData.PreventShutdownWhenPlaying : m_appData.PreventSleepWhenPlaying) == true)
                     {
                         if (nCount > 0)
                         {
@@ -279,7 +280,7 @@ namespace SageTray
                         sResult += "playing";
                         nCount++;
                     }
-                    if (m_appData.PreventSleepWhenRecording == true)
+                    if ((bShutdown ? m_appData.PreventShutdownWhenRecording : m_appData.PreventSleepWhenRecording) == true)
                     {
                         if (nCount > 0)
                         {
@@ -288,7 +289,7 @@ namespace SageTray
                         sResult += "recording";
                         nCount++;
                     }
-                    if (m_appData.PreventSleepWhenPending == true)
+                    if ((bShutdown ? m_appData.PreventShutdownWhenPending : m_appData.PreventSleepWhenPending) == true)
                     {
                         if (nCount > 0)
                         {
@@ -404,6 +405,16 @@ namespace SageTray
             textBoxTestResults.Text = "";
             try
             {
+                //release the last mail's message and connection
+                if (s_mailMessage != null)
+                {
+                    s_mailMessage.Dispose();
+                }
+                if (s_mailClient != null)
+                {
+                    s_mailClient.Dispose();
+                }
+
                 //create the mail message
                 s_mailMessage = new MailMessage(sFrom, sTo, sSubject, sBody);
 

@@ -1165,7 +1165,7 @@ namespace SageTray
                         "Conflicts have been detected in your SageTV schedule:\r\n" + sConflicts
                     );
                 }
-                else if (m_bConflictEmailSent && bConflictsExist != true)
+                else if (m_bConflictEmailSent && bConflictsExist != true && m_eState != enumSageStates.Error)
                 {
                     m_bConflictEmailSent = false;
                 }
@@ -1499,7 +1499,8 @@ namespace SageTray
                 }
             }
 
-            if (m_formPopup == null)
+            // A popup the user closed is disposed, so a new one takes its place.
+            if (m_formPopup == null || m_formPopup.IsDisposed)
             {
                 m_formPopup = new FormGridPopup(this);
             }

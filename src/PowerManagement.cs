@@ -89,8 +89,9 @@ namespace SageTray
         {
             m_bWakeMonitorOnResume = true;
 
-            //Employ a thread to listen for OS wakeup events
-            if (s_watcher==null)
+            //Employ a thread to listen for OS wakeup events; the thread is set at once, the
+            //watcher only once the thread runs
+            if (s_threadSystemManagement==null)
             {
 	            s_threadSystemManagement = new Thread(new ThreadStart(ThreadStartManagementEventWatcher));
                 s_threadSystemManagement.Start();
@@ -100,18 +101,19 @@ namespace SageTray
         {
             m_bWakeMonitorOnResume = false;
 
-            if (s_watcher!=null)
-            {            
-                // The watcher is unhooked and disposed before the thread is aborted, so no event
-                // reaches the handler after this point.
-                s_watcher.EventArrived -= new EventArrivedEventHandler(ProcessManagementEvent);
-                s_watcher.Dispose();
-                s_watcher = null;
-            }
+            // The thread is stopped first, so it can no longer set a watcher; the watcher is then
+            // unhooked and disposed, so no event reaches the handler after this point.
             if (s_threadSystemManagement != null)
             {
                 s_threadSystemManagement.Abort();
+                s_threadSystemManagement.Join();
                 s_threadSystemManagement = null;
+            }
+            if (s_watcher!=null)
+            {            
+                s_watcher.EventArrived -= new EventArrivedEventHandler(ProcessManagementEvent);
+                s_watcher.Dispose();
+                s_watcher = null;
             }
         }
         static private void WakeMonitor()

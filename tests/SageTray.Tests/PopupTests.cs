@@ -45,6 +45,12 @@ namespace SageTray.Tests
                 Members.Call(form, "ShowPopup", "Recording Schedule:", false);
                 Assert.Same(popup, Members.Get(form, "m_formPopup"));
                 Assert.True(popup.Visible);
+
+                // a popup the user closed gives way to a new one
+                popup.Close();
+                ((WebSchedule)Members.Get(typeof(FormMain), "s_schedule")).Update(false, false, "", "", 90);
+                Members.Call(form, "ShowPopup", "Recording Schedule:", false);
+                Assert.True(((FormGridPopup)Members.Get(form, "m_formPopup")).Visible);
             }
         }
 

@@ -41,8 +41,8 @@ namespace SageTray.Tests
             FormMain form = PowerForm(enumPowerPreventOptions.Never, enumPowerPreventOptions.Always, enumSageStates.Recording);
             Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
             Assert.False((bool)Members.Call(form, "IsShutdownAllowed"));
-            Assert.Equal("never", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Never));
-            Assert.Equal("always", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Always));
+            Assert.Equal("never", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Never, false));
+            Assert.Equal("always", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Always, true));
 
             SageTrayData data = (SageTrayData)Members.Get(typeof(FormMain), "m_appData");
             data.PreventSleepOption = enumPowerPreventOptions.Custom;
@@ -51,7 +51,8 @@ namespace SageTray.Tests
             data.PreventShutdownWhenPlaying = false;
             Assert.True((bool)Members.Call(form, "IsSleepAllowed"));
             Assert.False((bool)Members.Call(form, "IsShutdownAllowed"));
-            Assert.Equal("when state is playing, pending", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Custom));
+            Assert.Equal("when state is playing, pending", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Custom, false));
+            Assert.Equal("when state is recording, pending", Members.Call(form, "GetPowerPreventConditionsString", enumPowerPreventOptions.Custom, true));
 
             Members.Set(form, "m_eState", enumSageStates.Playing);
             Assert.False((bool)Members.Call(form, "IsSleepAllowed"));

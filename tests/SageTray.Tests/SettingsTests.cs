@@ -190,8 +190,11 @@ namespace SageTray.Tests
                 Utility.OpenWebPage("sage/DetailedInfo?MediaFileId=12", false, "recorder.local", 8443, true, true, "sage", "frey");
                 for (int i = 0; i < 50 && (!File.Exists(sLog) || File.ReadAllLines(sLog).Length < 2); i++)
                     Thread.Sleep(100);
+                // the two launches run side by side, so their lines come in either order
+                string[] lines = File.ReadAllLines(sLog);
+                Array.Sort(lines, StringComparer.Ordinal);
                 Assert.Equal(new[] { "http://recorder.local:8080/sage/Home", "https://sage:frey@recorder.local:8443/sage/DetailedInfo?MediaFileId=12" },
-                    File.ReadAllLines(sLog));
+                    lines);
             }
             finally
             {
